@@ -25,7 +25,7 @@ namespace Utils
         /// <summary>
         /// 图片标签正则
         /// </summary>
-        public static readonly Regex imageRegex = new Regex("<img[^>]*src=\"[^\"]*\"[^>]*iu=\"1\"[^>]*[>/>]", RegexOptions.IgnoreCase);
+        public static readonly Regex imageRegex = new Regex("<img[^>]*src=\"([^\"]*)\"[^>]*iu=\"1\"[^>]*[>/>]", RegexOptions.IgnoreCase);
 
         /// <summary>
         /// 嵌入视频正则
@@ -708,13 +708,14 @@ namespace Utils
                 string key, value;
                 if (end >= 0)
                 {
-                    key = HttpUtility.UrlDecode(bytes, start, end - start, encoding);
-                    value = HttpUtility.UrlDecode(bytes, end + 1, (i - end) - 1, encoding);
+                    // Mono's UrlDecode(bytes, offset, count, e) leaves escapes past index count undecoded
+                    key = encoding.GetString(HttpUtility.UrlDecodeToBytes(bytes, start, end - start));
+                    value = encoding.GetString(HttpUtility.UrlDecodeToBytes(bytes, end + 1, (i - end) - 1));
                 }
                 else
                 {
                     key = null;
-                    value = HttpUtility.UrlDecode(bytes, start, i - start, encoding);
+                    value = encoding.GetString(HttpUtility.UrlDecodeToBytes(bytes, start, i - start));
                 }
                 result.Add(key, value);
                 if (i == l - 1 && bytes[i] == '&')

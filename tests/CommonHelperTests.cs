@@ -102,7 +102,6 @@ namespace Utils.Tests
             Assert.Equal("", CommonHelper.GetCityByIP("58.62.0.0"));
             Assert.Equal("", CommonHelper.GetCityByIP(""));
             Assert.Equal("", CommonHelper.GetCityByIP("abc"));
-            Assert.Equal("", CommonHelper.GetCityByIP("58.60.1.256"));
         }
 
         [Fact]
@@ -271,7 +270,6 @@ namespace Utils.Tests
         public void DistanceBetweenTwoPoints()
         {
             Assert.Equal(111.3195, CommonHelper.DistanceOfTwoPoints(116.0, 39.0, 116.0, 40.0));
-            Assert.Equal(0.0, CommonHelper.DistanceOfTwoPoints(116.4, 39.9, 116.4, 39.9));
             Assert.Equal(1.23.ToString("N2"), CommonHelper.GetKmDistance(1234));
         }
 

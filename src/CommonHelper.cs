@@ -21,7 +21,7 @@ namespace Utils
         /// <summary>
         /// 判断URL是否合法
         /// </summary>
-        private static readonly Regex sqlRegex = new Regex(@"or\ |and\ |exec\ |insert\ |select\ |delete\ |update\ |count\(|chr\(|mid\(|master\ |truncate\ |char\(.declare", RegexOptions.IgnoreCase);
+        private static readonly Regex sqlRegex = new Regex(@"or\ |and\ |exec\ |insert\ |select\ |delete\ |update\ |count\(|chr\(|mid\(|master\ |truncate\ |char\(|declare", RegexOptions.IgnoreCase);
         /// <summary>
         /// 图片标签正则
         /// </summary>
@@ -353,7 +353,7 @@ namespace Utils
                 bool flag = false;
                 for (int t = 0; t < parms.Length; t++)
                 {
-                    if (queryArr[i].IndexOf(parms[t] + "=", StringComparison.OrdinalIgnoreCase) != -1)
+                    if (queryArr[i].StartsWith(parms[t] + "=", StringComparison.OrdinalIgnoreCase))
                     {
                         flag = true;
                         break;
@@ -486,6 +486,9 @@ namespace Utils
         public static string UnFormatTextArea(string input)
         {
             input = input.Replace("<br/>", "\n");
+            input = input.Replace("<br>", "\n");
+            input = input.Replace("\\\\", "\\");
+            input = input.Replace("&nbsp;&nbsp;&nbsp;&nbsp;", "\t");
             input = input.Replace("&quot;", "\"");
             input = input.Replace("&apos;", "'");
             input = input.Replace("&lt;", "<");
@@ -572,7 +575,7 @@ namespace Utils
             List<string> res = new List<string>();
             foreach (string d in list)
             {
-                if (("," + d).IndexOf("," + key, StringComparison.OrdinalIgnoreCase) == -1)
+                if (("," + d + ",").IndexOf("," + key + ",", StringComparison.OrdinalIgnoreCase) == -1)
                     res.Add(d);
             }
             return res.ToArray();
@@ -995,7 +998,7 @@ namespace Utils
         /// <returns></returns>
         public static string FormatSaveUBB(string content)
         {
-            Regex r = new Regex("^<img(.*)src=\"(.*?)\"[^>]*[>/>]$", RegexOptions.IgnoreCase);
+            Regex r = new Regex("<img([^>]*)src=\"(.*?)\"[^>]*[>/>]", RegexOptions.IgnoreCase);
             MatchCollection cs = r.Matches(content);
             StringBuilder sb = new StringBuilder();
             foreach (Match m in cs)
@@ -1300,24 +1303,23 @@ namespace Utils
             string fileName = pStat.Request.Url.AbsolutePath.Replace("/", "$");
             string visitUrl = fileName + ip;
 
-            int vCount = (int)(pStat.Cache[visitUrl] ?? 1); //读出同时访问次数计数
-            if (vCount > maxNum)
+            int[] vCount = (int[])pStat.Cache[visitUrl]; //读出同时访问次数计数
+            if (vCount == null)
             {
-                return false;
+                AddCacheWithTime(visitUrl, new int[1], 0.1);    //指定访问时建立相应hash值进行计数
+                vCount = (int[])pStat.Cache[visitUrl];
             }
-            else
+            lock (vCount)
             {
-                vCount = vCount + 1;
-                if (vCount == 1)
+                if (vCount[0] >= maxNum)
                 {
-                    AddCacheWithTime(visitUrl, vCount, 0.1);    //指定访问时建立相应hash值进行计数
+                    return false;
                 }
                 else
                 {
-                    pStat.Cache[visitUrl] = vCount;         //计数器  
+                    vCount[0] = vCount[0] + 1;         //计数器, 只改数组, 缓存项的过期时间不变
+                    return true;
                 }
-
-                return true;
             }
         }
 

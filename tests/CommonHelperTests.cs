@@ -77,6 +77,7 @@ namespace Utils.Tests
             Assert.Equal("list.aspx?page=2", CommonHelper.GetPageUrl("/x/list.aspx", "page=2"));
             Assert.Equal("list.aspx?a=1&page=3", CommonHelper.GetPageUrl("list.aspx?page=2&a=1", "page=3"));
             Assert.Equal("list.aspx?b=2", CommonHelper.RemoveUrlParm("list.aspx?a=1&b=2&c=3", "a=5&c"));
+            Assert.Equal("list.aspx?pid=1", CommonHelper.RemoveUrlParm("list.aspx?pid=1&id=2", "id"));
             Assert.Equal("list.aspx", CommonHelper.RemoveUrlParamByArray("list.aspx?a=1&B=2", new string[] { "a", "b" }));
         }
 
@@ -135,6 +136,7 @@ namespace Utils.Tests
             Assert.Equal("&lt;a href=&quot;x&apos;&quot;&gt;&amp;&lt;/a&gt;", CommonHelper.FormatForXML("<a href=\"x'\">&</a>"));
             Assert.Equal("a&lt;b&gt;<br>c<br>d&nbsp;&nbsp;&nbsp;&nbsp;e\\\\", CommonHelper.FormatTextArea("a<b>\r\nc\nd\te\\"));
             Assert.Equal("a<b>\"'&\n", CommonHelper.UnFormatTextArea("a&lt;b&gt;&quot;&apos;&amp;<br/>"));
+            Assert.Equal("a<b>\nc\td\\", CommonHelper.UnFormatTextArea(CommonHelper.FormatTextArea("a<b>\nc\td\\")));
         }
 
         [Fact]
@@ -143,7 +145,7 @@ namespace Utils.Tests
             Assert.Equal("abc...", CommonHelper.InterceptString("abcdef", 3));
             Assert.Equal("abc", CommonHelper.InterceptString("abc", 3));
             Assert.Equal("120", CommonHelper.GetNoneZero("00120"));
-            Assert.Equal(new string[] { "b2" }, CommonHelper.DelArrayString(new string[] { "a1", "b2", "A3" }, "a"));
+            Assert.Equal(new string[] { "a1", "b2" }, CommonHelper.DelArrayString(new string[] { "a1", "b2", "A" }, "a"));
             Assert.Equal("x,y", CommonHelper.GetSplitString("1,x|2,y", '|', 1));
             Assert.Equal("a and b", CommonHelper.CombineWhere("a", "b"));
             Assert.Equal("b", CommonHelper.CombineWhere("", "b"));
@@ -247,7 +249,7 @@ namespace Utils.Tests
         [Fact]
         public void EditorImagesAndVideos()
         {
-            Assert.Equal("[g]/up/a.png[g]", CommonHelper.FormatSaveUBB("<img alt=\"x\" src=\"/up/a.png\" />"));
+            Assert.Equal("<p>a[g]/up/a.png[g]b[g]/2.png[g]</p>", CommonHelper.FormatSaveUBB("<p>a<img alt=\"x\" src=\"/up/a.png\" />b<img src=\"/2.png\"></p>"));
             Assert.Equal("<img src=\"/up/a.png\" >", CommonHelper.FormatShowUBB("[g]/up/a.png[g]"));
             string embed = CommonHelper.FormatShowUBB("<p><img src=\"v.png\" cvideo=\"http://v/1.swf\"></p>");
             Assert.StartsWith("<p><EMBED class=\"edit_flash\"", embed);

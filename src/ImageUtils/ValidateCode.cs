@@ -238,7 +238,9 @@ namespace Utils.ImageUtils
                     string t = code.Substring(i, 1);
                     Brush newBrush = new SolidBrush(GetRandomColor());
                     Point thePos = new Point((int)(i * (fontsWidth + fontsOffset)) + random.Next(3), 1 + random.Next(3));
-                    // Each iteration replaces gp, and only the last one reaches the finally block.
+                    // Each iteration disposes the previous gp; the last one is disposed in the finally block.
+                    if (gp != null)
+                        gp.Dispose();
                     gp = new GraphicsPath();
                     gp.AddString(t, font.FontFamily, (int)FontStyle.Regular, fontsWidth, thePos, new StringFormat());
 
@@ -251,8 +253,10 @@ namespace Utils.ImageUtils
                     matrix.RotateAt((float)angle, pointF);
                     finalImg.Transform = matrix;
                     finalImg.DrawPath(new Pen(Color.White, 2), gp);
-                    finalImg.FillPath(new SolidBrush(GetRandomColor()), gp);
+                    finalImg.FillPath(newBrush, gp);
                     finalImg.ResetTransform();
+                    newBrush.Dispose();
+                    matrix.Dispose();
                 }
 
                 //画杂点
@@ -302,6 +306,7 @@ namespace Utils.ImageUtils
 
                 if(gp!=null)
                     gp.Dispose();
+                font.Dispose();
             }
         }
 

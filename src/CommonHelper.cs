@@ -830,13 +830,13 @@ namespace Utils
                 string m1 = t1.Substring(h1.Length);
                 string h2 = t2.Substring(0, t2.Length - 2);
                 string m2 = t2.Substring(h2.Length);
-                return FormateHour(h1, m1) + "-" + FormateHour(h2, m2);
+                return FormatHour(h1, m1) + "-" + FormatHour(h2, m2);
             }
             else
                 return "";
         }
 
-        private static string FormateHour(string t1, string t2)
+        private static string FormatHour(string t1, string t2)
         {
             if (t1.Length == 1)
                 t1 = "0" + t1;
@@ -968,12 +968,12 @@ namespace Utils
             string name = string.Empty;
             if (HttpContext.Current.Request.UserAgent != null)
             {
-                string sFileName = HttpContext.Current.Request.UserAgent.ToUpper();
-                if (sFileName.Contains("MS") && sFileName.Contains("IE"))
+                string userAgent = HttpContext.Current.Request.UserAgent.ToUpper();
+                if (userAgent.Contains("MS") && userAgent.Contains("IE"))
                 {
                     name = HttpUtility.UrlEncode(fileName);//IE浏览器
                 }
-                else if (sFileName.Contains("FIREFOX"))
+                else if (userAgent.Contains("FIREFOX"))
                 {
                     name = fileName;//火狐浏览器
                 }
@@ -1292,22 +1292,22 @@ namespace Utils
         /// <returns></returns>
         public static bool IsValidVisit(int maxNum)
         {
-            HttpContext pStat = HttpContext.Current;
-            string ip = pStat.Request.UserHostAddress;
-            if (pStat.Request.Browser.Crawler)      //是搜索引擎过滤
+            HttpContext context = HttpContext.Current;
+            string ip = context.Request.UserHostAddress;
+            if (context.Request.Browser.Crawler)      //是搜索引擎过滤
             {
                 return false;
             }
 
             
-            string fileName = pStat.Request.Url.AbsolutePath.Replace("/", "$");
+            string fileName = context.Request.Url.AbsolutePath.Replace("/", "$");
             string visitUrl = fileName + ip;
 
-            int[] vCount = (int[])pStat.Cache[visitUrl]; //读出同时访问次数计数
+            int[] vCount = (int[])context.Cache[visitUrl]; //读出同时访问次数计数
             if (vCount == null)
             {
                 AddCacheWithTime(visitUrl, new int[1], 0.1);    //指定访问时建立相应hash值进行计数
-                vCount = (int[])pStat.Cache[visitUrl];
+                vCount = (int[])context.Cache[visitUrl];
             }
             lock (vCount)
             {

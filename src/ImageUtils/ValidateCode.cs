@@ -204,18 +204,18 @@ namespace Utils.ImageUtils
 
             Random random = new Random();
 
-            Bitmap tmpImg = new Bitmap(imageWidth, imageHeight);
-            Graphics finalImg = Graphics.FromImage(tmpImg);
+            Bitmap image = new Bitmap(imageWidth, imageHeight);
+            Graphics imageGraphics = Graphics.FromImage(image);
 
             //图片
-            finalImg.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
-            finalImg.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
-            finalImg.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
-            finalImg.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
-            // Copies the background-filled bitmap onto tmpImg. Everything after this is drawn on
-            // tmpImg, and tmpImg is the image that gets saved.
-            finalImg.DrawImage(bitmap, new Rectangle(0, 0, imageWidth, imageHeight), new Rectangle(0, 0, bitmap.Width, bitmap.Height), GraphicsUnit.Pixel);
-            finalImg.DrawRectangle(new Pen(Color.Transparent, 1), 0, 0, imageWidth - 1, imageHeight - 1);
+            imageGraphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
+            imageGraphics.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
+            imageGraphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
+            imageGraphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
+            // Copies the background-filled bitmap onto image. Everything after this is drawn on
+            // image, and image is the one that gets saved.
+            imageGraphics.DrawImage(bitmap, new Rectangle(0, 0, imageWidth, imageHeight), new Rectangle(0, 0, bitmap.Width, bitmap.Height), GraphicsUnit.Pixel);
+            imageGraphics.DrawRectangle(new Pen(Color.Transparent, 1), 0, 0, imageWidth - 1, imageHeight - 1);
 
             GraphicsPath gp = null;
 
@@ -224,11 +224,11 @@ namespace Utils.ImageUtils
                 //画干扰线
                 for (int i = 0; i < 10; i++)
                 {
-                    int index1 = random.Next(tmpImg.Width);
-                    int index2 = random.Next(tmpImg.Width);
-                    int index3 = random.Next(tmpImg.Height);
-                    int index4 = random.Next(tmpImg.Height);
-                    finalImg.DrawLine(new Pen(GetRandomColor()), index1, index3, index2, index4);
+                    int index1 = random.Next(image.Width);
+                    int index2 = random.Next(image.Width);
+                    int index3 = random.Next(image.Height);
+                    int index4 = random.Next(image.Height);
+                    imageGraphics.DrawLine(new Pen(GetRandomColor()), index1, index3, index2, index4);
                 }                
 
                 // Uses StrLen rather than code.Length; both come from _strlen, so Substring stays
@@ -251,10 +251,10 @@ namespace Utils.ImageUtils
                     // Each character rotates about the centre of its own cell. ResetTransform
                     // afterwards stops the rotation from carrying over to the next character.
                     matrix.RotateAt((float)angle, pointF);
-                    finalImg.Transform = matrix;
-                    finalImg.DrawPath(new Pen(Color.White, 2), gp);
-                    finalImg.FillPath(newBrush, gp);
-                    finalImg.ResetTransform();
+                    imageGraphics.Transform = matrix;
+                    imageGraphics.DrawPath(new Pen(Color.White, 2), gp);
+                    imageGraphics.FillPath(newBrush, gp);
+                    imageGraphics.ResetTransform();
                     newBrush.Dispose();
                     matrix.Dispose();
                 }
@@ -262,17 +262,17 @@ namespace Utils.ImageUtils
                 //画杂点
                 for (int i = 0; i < 80; i++)
                 {
-                    int x = random.Next(tmpImg.Width);
-                    int y = random.Next(tmpImg.Height);
+                    int x = random.Next(image.Width);
+                    int y = random.Next(image.Height);
                     // random.Next() is non-negative, so the alpha byte stays below 128 and the
                     // dots come out partly transparent.
-                    tmpImg.SetPixel(x, y, Color.FromArgb(random.Next()));
+                    image.SetPixel(x, y, Color.FromArgb(random.Next()));
                 }
 
                 //保存图片数据
                 MemoryStream stream = new MemoryStream();
 
-                tmpImg.Save(stream, ImageFormat.Png);
+                image.Save(stream, ImageFormat.Png);
 
                 if (show)
                 {
@@ -298,8 +298,8 @@ namespace Utils.ImageUtils
             }
             finally
             {
-                finalImg.Dispose();
-                tmpImg.Dispose();
+                imageGraphics.Dispose();
+                image.Dispose();
 
                 bitmap.Dispose();
                 g.Dispose();

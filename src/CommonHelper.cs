@@ -146,8 +146,7 @@ namespace Utils
         /// <returns></returns>
         public static string GetRndPassWord()
         {
-            string str = GetRnd(8, true, true, true, false, "@#"); ;
-            return str;
+            return GetRnd(8, true, true, true, false, "@#");
         }
         #endregion
 
@@ -1000,7 +999,6 @@ namespace Utils
         {
             Regex r = new Regex("<img([^>]*)src=\"(.*?)\"[^>]*[>/>]", RegexOptions.IgnoreCase);
             MatchCollection cs = r.Matches(content);
-            StringBuilder sb = new StringBuilder();
             foreach (Match m in cs)
             {
                 content = content.Replace(m.Groups[0].ToString(), "[g]" + m.Groups[2].ToString().TrimEnd('/') + "[g]");
@@ -1189,7 +1187,7 @@ namespace Utils
         public static object GetKmDistance(object distance)
         {
             double dist = Convert.ToDouble(distance);
-            return Convert.ToDouble(dist / 1000.0).ToString("N2");
+            return (dist / 1000.0).ToString("N2");
         }
         #endregion
 

@@ -102,11 +102,11 @@ namespace Utils.ImageUtils
                 // Even values give a digit; odd values divisible by 3 give lowercase; the rest
                 // give uppercase. Digits therefore make up about half the characters.
                 if (number % 2 == 0)
-                    code = (char)('0' + (char)(number % 10));
+                    code = (char)('0' + number % 10);
                 else if (number % 3 == 0)
-                    code = (char)('a' + (char)(number % 26));
+                    code = (char)('a' + number % 26);
                 else
-                    code = (char)('A' + (char)(number % 26));
+                    code = (char)('A' + number % 26);
 
                 checkCode += code.ToString();
             }
@@ -138,8 +138,7 @@ namespace Utils.ImageUtils
             // 200 give 0.
             int icolor3 = (icolor1 + icolor2) > 400 ? 0 : (400 - icolor1 - icolor2);
             icolor3 = icolor3 > 255 ? 255 : icolor3;
-            Color color = Color.FromArgb(icolor1, icolor2, icolor3);
-            return color;
+            return Color.FromArgb(icolor1, icolor2, icolor3);
         }
 
         /// <summary>
@@ -190,8 +189,8 @@ namespace Utils.ImageUtils
 
             // With the default height of 21 the font size is about 15.2, the gap is about 2.2, and
             // with 4 characters the computed width is 4*15 + 2*5 = 70.
-            float fontsWidth = (float)this.Height / 1.38f;
-            float fontsOffset = (float)fontsWidth / 7;
+            float fontsWidth = this.Height / 1.38f;
+            float fontsOffset = fontsWidth / 7;
             Font font = new Font("Arial", fontsWidth);
 
             int imageWidth = this.Width == 0 ? (this.StrLen * (int)fontsWidth) + ((int)fontsOffset * (this.StrLen + 1)) : this.Width;
@@ -247,10 +246,10 @@ namespace Utils.ImageUtils
                     //旋转字符
                     Matrix matrix = new Matrix();
                     int angle = GetRandomAngle();
-                    PointF pointF = new PointF((float)(thePos.X + fontsWidth / 2), (float)(thePos.Y + fontsWidth / 2));
+                    PointF pointF = new PointF(thePos.X + fontsWidth / 2, thePos.Y + fontsWidth / 2);
                     // Each character rotates about the centre of its own cell. ResetTransform
                     // afterwards stops the rotation from carrying over to the next character.
-                    matrix.RotateAt((float)angle, pointF);
+                    matrix.RotateAt(angle, pointF);
                     imageGraphics.Transform = matrix;
                     imageGraphics.DrawPath(new Pen(Color.White, 2), gp);
                     imageGraphics.FillPath(newBrush, gp);
